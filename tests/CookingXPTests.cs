@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CookingXP;
 using UnityEngine;
 using Xunit;
@@ -45,6 +46,27 @@ internal static class Host
         Player.RaiseSkill(skill, value);
         return raised[skill] - before;
     }
+
+    public static ItemDrop Item(string name, float health, float stamina, float eitr)
+    {
+        var drop = new GameObject(name).AddComponent<ItemDrop>();
+        var shared = drop.m_itemData.m_shared;
+        (shared.m_food, shared.m_foodStamina, shared.m_foodEitr) = (health, stamina, eitr);
+        drop.m_itemData.m_dropPrefab = drop.gameObject;
+        return drop;
+    }
+
+    // Taps a fermenter that turns the named item into MeadTasty; returns the bottles it spawned.
+    public static int Tap(string from)
+    {
+        var fermenter = new GameObject("fermenter").AddComponent<Fermenter>();
+        fermenter.m_conversion.Add(new Fermenter.ItemConversion { m_from = Item(from, 0f, 0f, 0f), m_to = Item("MeadTasty", 0f, 0f, 0f) });
+        fermenter.m_delayedTapItem = 0;
+        int Bottles() => UnityEngine.Object.FindObjectsOfType<ItemDrop>().Count(drop => drop.name == "MeadTasty(Clone)");
+        int before = Bottles();
+        fermenter.DelayedTap();
+        return Bottles() - before;
+    }
 }
 
 public class CookingXPTests
@@ -69,5 +91,118 @@ public class CookingXPTests
         Assert.True(Terminal.commands.ContainsKey("fermenterfast"));
         // Cooking 50 doubles the 2.5 multiplier.
         Assert.Equal(5f, Host.Raise(Cooking, 1f), 3);
+    }
+
+    // Cooking XP
+
+    [Fact]
+    public void CookingRaise_AddsDishBonusScaledBySkill_UsedOnce()
+    {
+        DishContext.Bonus = 60f;
+        Assert.Equal(9.8f, Host.Raise(Cooking, 1f), 3);
+        Assert.Equal(5f, Host.Raise(Cooking, 1f), 3);
+    }
+
+    [Fact]
+    public void OtherRaise_ComesBackUnchanged_AndKeepsDishBonus()
+    {
+        DishContext.Bonus = 60f;
+        Assert.Equal(1f, Host.Raise(Skills.SkillType.Run, 1f), 3);
+        Assert.Equal(9.8f, Host.Raise(Cooking, 1f), 3);
+    }
+
+    [Fact]
+    public void ScalingDivisorZero_TurnsScalingOff()
+    {
+        CookingXPPlugin.ScalingDivisor.Value = 0f;
+        try { Assert.Equal(2.5f, Host.Raise(Cooking, 1f), 3); }
+        finally { CookingXPPlugin.ScalingDivisor.Value = 50f; }
+    }
+
+    // Cooking station and crafting
+
+    [Fact]
+    public void StationItem_FeedsNextCookingRaise_NullItemLeavesContext()
+    {
+        var station = new GameObject("piece_cookingstation").AddComponent<CookingStation>();
+        station.OnUseItem(Host.Player, Host.Item("RawMeat", 30f, 15f, 5f).m_itemData);
+        // Power 50 × 0.04 = 2, so (2.5 + 2) × 2 = 9.
+        string log = Host.Output(() => Assert.Equal(9f, Host.Raise(Cooking, 1f), 3));
+        Assert.Contains("блюдо 'RawMeat' (сила 50", log);
+
+        DishContext.Bonus = 7f;
+        station.OnUseItem(Host.Player, null);
+        Assert.Equal(7f, DishContext.Bonus);
+    }
+
+    [Fact]
+    public void FoodRecipe_SetsBonus_RecipeWithoutHealthLeavesIt()
+    {
+        var gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
+        gui.m_craftRecipe = new Recipe { m_item = Host.Item("FishWraps", 70f, 40f, 0f) };
+        gui.DoCrafting(Host.Player);
+        Assert.Equal((110f, "FishWraps"), (DishContext.Bonus, DishContext.Name));
+
+        gui.m_craftRecipe = new Recipe { m_item = Host.Item("Coffee", 0f, 30f, 0f) };
+        gui.DoCrafting(Host.Player);
+        Assert.Equal((110f, "FishWraps"), (DishContext.Bonus, DishContext.Name));
+    }
+
+    // Fermenter
+
+    [Fact]
+    public void MeadTap_EveryRollHit_SpawnsMaxBonusBottles_AndShowsText()
+    {
+        CookingXPPlugin.MeadBonusChance.Value = 10f;
+        CookingXPPlugin.MeadBonusEscalation.Value = 100f;
+        try
+        {
+            string log = Host.Output(() => Assert.Equal(1 + 4, Host.Tap("MeadBaseTasty")));
+            Assert.Contains("[Bonus] +4", log);
+        }
+        finally
+        {
+            CookingXPPlugin.MeadBonusChance.Value = 0.25f;
+            CookingXPPlugin.MeadBonusEscalation.Value = 20f;
+        }
+    }
+
+    [Fact]
+    public void MeadTap_NoBonus_ForOtherConversion_WithoutPlayer_OrWithZeroChance()
+    {
+        // 50 × 10 = 500%: every roll would hit.
+        CookingXPPlugin.MeadBonusChance.Value = 10f;
+        try
+        {
+            Assert.Equal(1, Host.Tap("Barley"));
+            Player.m_localPlayer = null;
+            Assert.Empty(Host.Output(() => Assert.Equal(1, Host.Tap("MeadBaseTasty"))));
+            Player.m_localPlayer = Host.Player;
+            CookingXPPlugin.MeadBonusChance.Value = 0f;
+            Assert.Equal(1, Host.Tap("MeadBaseTasty"));
+        }
+        finally
+        {
+            CookingXPPlugin.MeadBonusChance.Value = 0.25f;
+            Player.m_localPlayer = Host.Player;
+        }
+    }
+
+    // fermenterfast
+
+    [Fact]
+    public void FermenterFast_SpeedsUpLoadedFermenters_OnlyWithPlayer()
+    {
+        var fermenter = new GameObject("fermenter").AddComponent<Fermenter>();
+        Player.m_localPlayer = null;
+        try { Assert.Empty(Host.Output(() => Terminal.TryRunCommand("fermenterfast"))); }
+        finally { Player.m_localPlayer = Host.Player; }
+        Assert.Equal(2400f, fermenter.m_fermentationDuration);
+
+        string log = Host.Output(() => Terminal.TryRunCommand("fermenterfast"));
+        var fermenters = UnityEngine.Object.FindObjectsOfType<Fermenter>();
+        Assert.All(fermenters, f => Assert.Equal(1f, f.m_fermentationDuration));
+        Assert.Contains($"Кадок разогнано: {fermenters.Length}", log);
+        Assert.Contains($"fermenterfast: разогнано кадок {fermenters.Length}", log);
     }
 }
