@@ -148,9 +148,15 @@ namespace CookingXP
                 var field = AccessTools.Field(typeof(InventoryGui), "m_craftRecipe");
                 var recipe = field?.GetValue(__instance) as Recipe;
                 var shared = recipe?.m_item?.m_itemData?.m_shared;
-                // Only recipes with health food set a bonus, so other crafts leave the context
-                // unchanged.
-                if (shared == null || shared.m_food <= 0f) return;
+                if (shared == null) return;
+                // Only recipes with health food set a bonus. Other crafts clear the context, so a
+                // bonus left by an earlier dish is not added to their raise.
+                if (shared.m_food <= 0f)
+                {
+                    DishContext.Bonus = DishContext.None;
+                    DishContext.Name = "";
+                    return;
+                }
                 DishContext.Bonus = FoodMath.FoodPower(shared);
                 DishContext.Name = recipe.m_item.gameObject.name;
             }

@@ -136,16 +136,17 @@ public class CookingXPTests
     }
 
     [Fact]
-    public void FoodRecipe_SetsBonus_RecipeWithoutHealthLeavesIt()
+    public void FoodRecipe_SetsBonus_RecipeWithoutHealthClearsEarlierDish()
     {
         var gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
         gui.m_craftRecipe = new Recipe { m_item = Host.Item("FishWraps", 70f, 40f, 0f) };
         gui.DoCrafting(Host.Player);
         Assert.Equal((110f, "FishWraps"), (DishContext.Bonus, DishContext.Name));
 
-        gui.m_craftRecipe = new Recipe { m_item = Host.Item("Coffee", 0f, 30f, 0f) };
+        // A dish left unused by its raise gives no bonus to the raise of a recipe without health.
+        gui.m_craftRecipe = new Recipe { m_item = Host.Item("MeadBaseTasty", 0f, 0f, 0f) };
         gui.DoCrafting(Host.Player);
-        Assert.Equal((110f, "FishWraps"), (DishContext.Bonus, DishContext.Name));
+        Assert.Equal(5f, Host.Raise(Cooking, 1f), 3);
     }
 
     // Fermenter
