@@ -105,10 +105,10 @@ namespace CookingXP
             DishContext.Bonus = DishContext.None;
             DishContext.Name = "";
 
-            float skill0 = __instance.GetSkills().GetSkillLevel(skill);
+            float skillLevel = __instance.GetSkills().GetSkillLevel(skill);
             // A divisor of zero or below turns scaling off, which also avoids dividing by zero.
             float scale = CookingXPPlugin.ScalingDivisor.Value > 0f
-                ? 1f + skill0 / CookingXPPlugin.ScalingDivisor.Value : 1f;
+                ? 1f + skillLevel / CookingXPPlugin.ScalingDivisor.Value : 1f;
 
             float multiplied = value * CookingXPPlugin.GlobalMultiplier.Value;
             float bonusXp = bonus * CookingXPPlugin.BonusPerFoodPoint.Value;
@@ -116,7 +116,7 @@ namespace CookingXP
             // base 1, multiplier 2.5, power 60 × 0.04 = 2.4, skill 50 with divisor 50 gives scale
             // 2, so (2.5 + 2.4) × 2 = 9.8.
             value = (multiplied + bonusXp) * scale;
-            CookingXPPlugin.Log.LogInfo($"Cooking XP: {value:F2} — блюдо '{dish}' (сила {bonus:F0}, +{bonusXp:F2}), навык {skill0:F0}, масштаб x{scale:F2}");
+            CookingXPPlugin.Log.LogInfo($"Cooking XP: {value:F2} — блюдо '{dish}' (сила {bonus:F0}, +{bonusXp:F2}), навык {skillLevel:F0}, масштаб x{scale:F2}");
         }
     }
 
