@@ -220,8 +220,8 @@ namespace CookingXP
 
                 // Лестница: прокнул → +1, дальше каждая ступень с шансом,
                 // умножаемым на MeadBonusEscalation/100, — до MeadBonusMax
-                int maxBonus = UnityEngine.Mathf.Max(1, CookingXPPlugin.MeadBonusMax.Value);
-                float factor = UnityEngine.Mathf.Clamp(CookingXPPlugin.MeadBonusEscalation.Value, 1f, 100f) / 100f;
+                int maxBonus = Mathf.Max(1, CookingXPPlugin.MeadBonusMax.Value);
+                float factor = Mathf.Clamp(CookingXPPlugin.MeadBonusEscalation.Value, 1f, 100f) / 100f;
                 int bonus = 1;
                 // The first extra step uses the unclamped setting, and later steps multiply by the
                 // clamped factor. With 20 the steps are 20%, then 4%, then 0.8%, each rolled only
