@@ -196,8 +196,8 @@ namespace CookingXP
                 // conversion then ends the postfix.
                 int content = raw is int i ? i : -1;
 
-                var getItem = AccessTools.Method(typeof(Fermenter), "GetItemConversion");
-                var conv = getItem?.Invoke(__instance, new object[] { content }) as Fermenter.ItemConversion;
+                var getItemConversion = AccessTools.Method(typeof(Fermenter), "GetItemConversion");
+                var conv = getItemConversion?.Invoke(__instance, new object[] { content }) as Fermenter.ItemConversion;
                 if (conv == null || conv.m_from == null || conv.m_to == null)
                 {
                     CookingXPPlugin.Log.LogInfo($"Кадка: конверсия не определена (content={content})");
