@@ -191,10 +191,9 @@ namespace CookingXP
                 if (player == null) return;
 
                 var contentField = AccessTools.Field(typeof(Fermenter), "m_delayedTapItem");
-                object raw = contentField?.GetValue(__instance);
                 // -1 is passed on when the private field is absent or not an int. A null
                 // conversion then ends the postfix.
-                int content = raw is int i ? i : -1;
+                int content = contentField?.GetValue(__instance) is int i ? i : -1;
 
                 var getItemConversion = AccessTools.Method(typeof(Fermenter), "GetItemConversion");
                 var conv = getItemConversion?.Invoke(__instance, new object[] { content }) as Fermenter.ItemConversion;
