@@ -1,5 +1,5 @@
 // Plays the host's part: loads the plug-in as the mod loader does, then makes the game's calls for
-// each job on the stand-ins in stubs/.
+// each feature on the stand-ins in stubs/.
 using System;
 using System.Linq;
 using CookingXP;
